@@ -7,6 +7,10 @@ namespace UniDrawer
 
         public static void WriteDebug(string message)
         {
+            if (isDebug)
+            {
+                System.Console.WriteLine(message);
+            }
         }
     }
 }
