@@ -11,6 +11,7 @@ namespace UniDrawer.Tests
     {
         static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../.."));
         static readonly string Exe = Path.Combine(Root, "src/bin/Debug/net48/UniDrawer.exe");
+        static readonly string Stubs = Path.Combine(Root, "stubs");
 
         static Process Start(string file, string[] args, params (string Name, string Value)[] env)
         {
@@ -56,6 +57,47 @@ namespace UniDrawer.Tests
             return "{\"ResponseCode\":\"" + code + "\",\"ResponseMessage\":\"" + message + "\"}";
         }
 
+        // A stand-in drawer: a pty linked as /dev/ttyUSB<n> (a name no device here holds),
+        // whose other end socat records to a file.
+        sealed class FakeDrawer : IDisposable
+        {
+            public readonly string Port;
+            public readonly string Recorded = Path.GetTempFileName();
+            readonly Process socat;
+
+            public FakeDrawer()
+            {
+                int n = 90;
+                while (File.Exists("/dev/ttyUSB" + n))
+                {
+                    n++;
+                }
+                Port = "/dev/ttyUSB" + n;
+                socat = Start("socat", new[] { "-u", "pty,link=" + Port + ",raw,echo=0", "OPEN:" + Recorded + ",creat,trunc" });
+                for (int i = 0; i < 100 && !File.Exists(Port); i++)
+                {
+                    Thread.Sleep(50);
+                }
+            }
+
+            public byte[] Bytes(int expected)
+            {
+                for (int i = 0; i < 100 && new FileInfo(Recorded).Length < expected; i++)
+                {
+                    Thread.Sleep(50);
+                }
+                return File.ReadAllBytes(Recorded);
+            }
+
+            public void Dispose()
+            {
+                socat.Kill();
+                socat.WaitForExit();
+                File.Delete(Port);
+                File.Delete(Recorded);
+            }
+        }
+
         [Fact]
         public void NoArgumentShowsVersionBoxAndAnswersVersion()
         {
@@ -90,6 +132,28 @@ namespace UniDrawer.Tests
             Assert.Equal(Expected("01", "Missing Required Param: PortName."), Run("{\"DeviceType\":\"Posiflex\",\"PortName\":\"\"}", out _));
             Assert.Equal(Expected("01", "Unknown Error Occurred."), Run("{\"DeviceType\":\"Other\",\"PortName\":\"/dev/ttyUSB0\"}", out _));
             Assert.Equal(Expected("01", "Unknown Error Occurred."), Run("not json", out _));
+        }
+
+        [Theory]
+        [InlineData("Posiflex", new byte[] { 0x07 })]
+        [InlineData("ETech", new byte[] { 0x1b, 0x70, 0x00, 0x19, 0xfa })]
+        [InlineData("Clientron", new byte[] { 0x60, 0x28, 0x08, 0x01, 0x00 })]
+        public void SerialDrawerGetsItsCommand(string deviceType, byte[] command)
+        {
+            using FakeDrawer drawer = new FakeDrawer();
+            string response = Run("{\"DeviceType\":\"" + deviceType + "\",\"PortName\":\"" + drawer.Port + "\"}", out _,
+                ("LD_PRELOAD", Path.Combine(Stubs, "ptyioctl.so")));
+            Assert.Equal(Expected("00", "Success"), response);
+            Assert.Equal(command, drawer.Bytes(command.Length));
+        }
+
+        [Fact]
+        public void SerialPortErrors()
+        {
+            using FakeDrawer drawer = new FakeDrawer();
+            Assert.Equal(Expected("01", "Port COM9 Not Found."), Run("{\"DeviceType\":\"Posiflex\",\"PortName\":\"COM9\"}", out _));
+            // without the stand-in's ioctl, the pty can't be opened as a serial port
+            Assert.Equal(Expected("01", "Exception Occurred."), Run("{\"DeviceType\":\"ETech\",\"PortName\":\"" + drawer.Port + "\"}", out _));
         }
     }
 }
