@@ -165,6 +165,8 @@ namespace UniDrawer
                     } else if (argsData.DeviceType.Equals("Sektor")) {
                         Hisense.SektorCashdrawer.HSInitCashDrawer(20);
                         Hisense.SektorCashdrawer.HSOpenCashDrawer(20);
+                        res.ResponseCode = "00";
+                        res.ResponseMessage = "Success";
                     } else if (argsData.DeviceType.Equals("Clientron")) { //ClientRon
                         bool isPortFound = false;
                         string[] portName = SerialPort.GetPortNames();

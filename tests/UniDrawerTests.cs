@@ -155,5 +155,13 @@ namespace UniDrawer.Tests
             // without the stand-in's ioctl, the pty can't be opened as a serial port
             Assert.Equal(Expected("01", "Exception Occurred."), Run("{\"DeviceType\":\"ETech\",\"PortName\":\"" + drawer.Port + "\"}", out _));
         }
+
+        [Fact]
+        public void SektorOpensThroughCashdrawerLibrary()
+        {
+            string response = Run("{\"DeviceType\":\"Sektor\",\"PortName\":\"COM1\"}", out string calls, ("LD_LIBRARY_PATH", Stubs));
+            Assert.Equal(Expected("00", "Success"), response);
+            Assert.Equal("HSInitCashDrawer(20)\nHSOpenCashDrawer(20)\n", calls);
+        }
     }
 }
