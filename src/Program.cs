@@ -71,8 +71,7 @@ namespace UniDrawer
                                         port.ReadTimeout = 5000;
                                         port.WriteTimeout = 5000;
                                         port.Open();
-                                        byte d = 0x07;
-                                        port.BaseStream.WriteByte(d);
+                                        port.BaseStream.WriteByte(0x07);
                                     }
                                     catch (Exception e)
                                     {
