@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 using System.Windows.Forms;
 using System.Web.Script.Serialization;
 using System.Media;
@@ -193,7 +192,6 @@ namespace UniDrawer
                                         port.WriteTimeout = 5000;
                                         port.Open();
                                         byte[] buf = new byte[5];
-                                        Encoding encoding = Encoding.Unicode;
                                         buf[0] = 0x60;
                                         buf[1] = 0x28;
                                         buf[2] = 0x08;
